@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
+using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.Threading;
+using System.Web;
+using System.Web.Hosting;
 using Oblaria;
+using Server;
 using Xunit;
 
 namespace Backend.Tests
@@ -37,6 +43,22 @@ namespace Backend.Tests
         }
     }
 
+    /// <summary>
+    /// Does IIS's part for jsonpFeed: runs GetJsonpFeeds inside an ASP.NET request, as in compatibility mode.
+    /// </summary>
+    public class AspNetRequest : MarshalByRefObject
+    {
+        public string[] GetJsonpFeeds()
+        {
+            StringWriter writer = new StringWriter();
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("FeedService.svc/jsonpFeed", "", writer));
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:8090");
+            new FeedService().GetJsonpFeeds();
+            HttpContext.Current.Response.Flush();
+            return new[] { HttpContext.Current.Response.ContentType, writer.ToString() };
+        }
+    }
+
     public class BackendTests : IClassFixture<BackendFixture>
     {
         readonly ICuentas cuentas = new ChannelFactory<ICuentas>(new BasicHttpBinding(), "http://127.0.0.1:8080/ServicioCuentas.svc").CreateChannel();
@@ -54,6 +76,28 @@ namespace Backend.Tests
         public void Saldo_DeUnaCuentaQueNoExiste_EsUnFault()
         {
             Assert.ThrowsAny<FaultException>(() => cuentas.Saldo("99"));
+        }
+
+        [Fact]
+        public void Feed_ReturnsTheBlogPostsInDocumentOrder()
+        {
+            Stream json = new WebClient().OpenRead("http://127.0.0.1:8080/FeedService.svc/feed");
+            var feed = (List<FeedItem>)new DataContractJsonSerializer(typeof(List<FeedItem>)).ReadObject(json);
+
+            Assert.Equal(new[] { "Second post", "First post" }, feed.ConvertAll(item => item.Title));
+            Assert.Equal(new DateTime(2026, 12, 8, 10, 0, 0, DateTimeKind.Utc), feed[0].Published.ToUniversalTime());
+            Assert.Equal("http://blog.example/second-post/", feed[0].Url);
+            Assert.Equal(3, feed[0].NumComments);
+        }
+
+        [Fact]
+        public void JsonpFeed_WritesTheFeedAsACallToJsonpcallback()
+        {
+            var host = (AspNetRequest)ApplicationHost.CreateApplicationHost(typeof(AspNetRequest), "/", Path.GetFullPath(".."));
+            string[] response = host.GetJsonpFeeds();
+
+            Assert.Equal("application/json", response[0]);
+            Assert.StartsWith("jsonpcallback([{\"Title\":\"Second post\"", response[1]);
         }
     }
 }
