@@ -6,6 +6,7 @@ using System.Net;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Hosting;
 using Oblaria;
@@ -70,6 +71,24 @@ namespace Backend.Tests
 
             Assert.Equal(749.5m, cuentas.Saldo("10"));
             Assert.Equal(1250.5m, cuentas.Saldo("20"));
+        }
+
+        [Fact]
+        public void Transferencia_AUnaCuentaQueNoExiste_NoDebitaElOrigen()
+        {
+            Assert.ThrowsAny<FaultException>(() => cuentas.Transferencia("30", "99", 100));
+
+            Assert.Equal(1000m, cuentas.Saldo("30"));
+        }
+
+        [Fact]
+        public void Transferencias_AlMismoTiempo_NoPierdenMontos()
+        {
+            var servicio = new ServicioCuentas();
+            Parallel.For(0, 100000, i => servicio.Transferencia("40", "50", 1));
+
+            Assert.Equal(-99000m, servicio.Saldo("40"));
+            Assert.Equal(101000m, servicio.Saldo("50"));
         }
 
         [Fact]

@@ -19,8 +19,13 @@ namespace Oblaria
 
         public void Transferencia(string origen, string destino, decimal monto)
         {
-            cuentas[origen] = cuentas[origen] - monto;
-            cuentas[destino] = cuentas[destino] + monto;
+            lock (cuentas)
+            {
+                if (!cuentas.ContainsKey(destino))
+                    throw new KeyNotFoundException(destino);
+                cuentas[origen] = cuentas[origen] - monto;
+                cuentas[destino] = cuentas[destino] + monto;
+            }
         }
 
         public decimal Saldo(string cuenta)
