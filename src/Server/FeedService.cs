@@ -68,13 +68,11 @@ namespace Server
                 NumComments = int.Parse(item.Element(slashNamespace + "comments").Value)
             });           
 
-            var feeds = from f in items select f;
-
             List<FeedItem> list = new List<FeedItem>();
 
             // Take(20) keeps the first twenty items in document order, fewer if the feed has
             // fewer.
-            foreach (var item in feeds.Take(20)){
+            foreach (var item in items.Take(20)){
                 list.Add(new FeedItem {
                     Title = item.Title,
                     Published = item.Published,
